@@ -1,0 +1,13 @@
+using System;
+using System.Web.UI;
+
+namespace Lansaren.WorldModeler.Web.Account
+{
+    public partial class ChangePasswordSuccess : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

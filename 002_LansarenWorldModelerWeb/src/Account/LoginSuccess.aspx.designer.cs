@@ -1,0 +1,7 @@
+namespace Lansaren.WorldModeler.Web.Account
+{
+    public partial class ChangePassword
+    {
+        protected global::System.Web.UI.WebControls.ChangePassword ChangeUserPassword;
+    }
+}

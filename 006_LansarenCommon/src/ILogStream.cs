@@ -1,0 +1,7 @@
+namespace Lansaren.Common
+{
+    public interface ILogStream
+    {
+        void WriteLine(string logString);
+    }
+}
