@@ -3,6 +3,7 @@ using System.Web;
 using Lansaren.WorldModeler;
 using Lansaren.WorldModeler.Web.Lib;
 using Lansaren.WorldModeler.Services.Client;
+using Lansaren.WorldModeler.Services.Client.SOAP;
 using Newtonsoft.Json;
 using IXRINO.WebServices.Client;
 
@@ -43,7 +44,7 @@ namespace IXRINO.WebServices.Client
                 oResponse.Clear();
                 string message = UrlParam("IXRINOAjaxMessage");
                 if (string.IsNullOrEmpty(message))
-                    throw WMErrors.Exception(WMErrors.ErrorCodes.ArgumentIsNull);
+                    throw WMErrors.Exception(14);
 
                 switch(message)
                 {

@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.Security;
 using Lansaren.WorldModeler.Services.Client;
 using Lansaren.WorldModeler.Services.Client.SOAP;
+using WMServicesClient = Lansaren.WorldModeler.Services.Client.WMServicesClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -59,8 +60,8 @@ namespace Lansaren.WorldModeler.Web.Lib
             if (!WMServicesClientFactory.IsRegistered(typeName))
                 WMServicesClientFactory.RegisterType(typeName, WMServicesClient.Create);
             //Create Client Session
-            _ClientSession = new ClientSession(typeName, userName, password,userToken: null, serialized64: null, 
-                protocol:WMServicesCallProtocol.SOAP);
+            _ClientSession = new ClientSession(typeName, userName, password, userKey: null, 
+                clientType:WMServicesCallProtocol.SOAP);
             WMServicesClient wmClient = _ClientSession.ServiceClient as WMServicesClient;
             //Test user credentials to see if login was successful:
             ServiceResult result = wmClient.GetTokenUser(null, null);

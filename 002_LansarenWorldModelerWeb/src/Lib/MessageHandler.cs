@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Web;
 using Lansaren.WorldModeler.Services.Client;
 using Lansaren.WorldModeler.Services.Client.SOAP;
+using WMServicesClient = Lansaren.WorldModeler.Services.Client.WMServicesClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

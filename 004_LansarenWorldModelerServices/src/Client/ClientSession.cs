@@ -5,7 +5,6 @@ namespace Lansaren.WorldModeler.Services.Client
 	using System.ServiceModel.Description;
 	using System.ServiceModel.Channels;
 	using System.IO;
-	using Lansaren.WorldModeler.Client;
 	using Lansaren.WorldModeler.Services.Client.SOAP;
 
 	public interface IClientSession

@@ -220,5 +220,17 @@ namespace Lansaren.WorldModeler.Services.Client.SOAP {
         public Lansaren.WorldModeler.Services.Client.SOAP.ServiceResult Execute(string authToken, string modelToken, string elemFQN, string args, string userKey) {
             return base.Channel.Execute(authToken, modelToken, elemFQN, args, userKey);
         }
+        
+        public Lansaren.WorldModeler.Services.Client.SOAP.ServiceResult SaveModel(string authToken, string modelToken, string userKey) {
+            return base.Channel.SaveModel(authToken, modelToken, userKey);
+        }
+        
+        public Lansaren.WorldModeler.Services.Client.SOAP.ServiceResult GetFormHTML(string authToken, string fullyQualifiedName, string model, string idPrefix, string mode, string data, string userKey) {
+            return base.Channel.GetFormHTML(authToken, fullyQualifiedName, model, idPrefix, mode, data, userKey);
+        }
+        
+        public Lansaren.WorldModeler.Services.Client.SOAP.ServiceResult CreateModelEntity(string authToken, string fullyQualifiedName, string data, string transactionID, bool returnHTML, string userKey) {
+            return base.Channel.CreateModelEntity(authToken, fullyQualifiedName, data, transactionID, returnHTML, userKey);
+        }
     }
 }
