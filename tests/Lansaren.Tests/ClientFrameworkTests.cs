@@ -91,7 +91,7 @@ namespace Lansaren.Tests
             Assert.IsType<LordeRio>(client);
             Assert.Equal(WMServicesCallProtocol.SOAP, client.Protocol);
             // The endpoint "IXRINORestService" of the configuration gives the URL.
-            Assert.Equal("http://127.0.0.1:8092/IXRINO", client.ServiceUrl);
+            Assert.Equal("http://127.0.0.1:8091/IXRINO", client.ServiceUrl);
         }
 
         private class StubSession : IClientSession

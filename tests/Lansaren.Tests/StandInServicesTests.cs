@@ -1,0 +1,45 @@
+using System.Data;
+using Lansaren.WorldModeler.Services.Client;
+using Lansaren.WorldModeler.Services.Client.SOAP;
+using Xunit;
+using WMServicesClient = Lansaren.WorldModeler.Services.Client.WMServicesClient;
+
+namespace Lansaren.Tests
+{
+    /// <summary>
+    /// The WM client over both transports against the stand-in services that the start command
+    /// runs (SOAP at the configured endpoint, REST on port 8092).
+    /// </summary>
+    public class StandInServicesTests
+    {
+        public const string RestWMServices = "http://127.0.0.1:8092/WMServices";
+
+        internal static ClientSession SignIn(WMServicesCallProtocol protocol, string serviceUrl)
+        {
+            lock (typeof(WMServicesClientFactory))
+                if (!WMServicesClientFactory.IsRegistered(typeof(WMServicesClient).FullName))
+                    WMServicesClientFactory.RegisterType(typeof(WMServicesClient).FullName, WMServicesClient.Create);
+            return new ClientSession(typeof(WMServicesClient).FullName, "demo", "demo-pass", null, serviceUrl, protocol);
+        }
+
+        [Theory]
+        [InlineData(WMServicesCallProtocol.SOAP, null)]
+        [InlineData(WMServicesCallProtocol.REST, RestWMServices)]
+        public void ClientSignsInReadsItsUserAndLoadsTheAppModel(WMServicesCallProtocol protocol, string serviceUrl)
+        {
+            WMServicesClient client = SignIn(protocol, serviceUrl).ServiceClient as WMServicesClient;
+
+            ServiceResult user = client.GetTokenUser(null, "k");
+            Assert.Equal("Success", user.Code);
+            Assert.Equal("k", user.UserKey);
+            DataTable table = ServiceResultUtils.ReadTableValue(user);
+            Assert.Equal("demo", table.Rows[0]["USER_NAME"]);
+            Assert.Equal("ID", table.PrimaryKey[0].ColumnName);
+
+            ServiceResult model = client.LoadModel("WM APP Basic Framework", "WMCORE");
+            Assert.Equal("Success", model.Code);
+            Assert.NotEmpty(model.Value);
+            Assert.Equal("WM000065", client.LoadModel("No Such Model", "WMCORE").Code);
+        }
+    }
+}
