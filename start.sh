@@ -32,3 +32,35 @@ mkdir -p "$run"
 nohup mono stubs/WorldModelerServices/bin/Debug/net48/WorldModelerServicesStandIn.exe > "$run/services.log" 2>&1 &
 echo $! > "$run/services.pid"
 wait_port 8092
+
+# One fastcgi-mono-server4 a site, nginx in front of both.
+site() { # name nginx-port fastcgi-port folder index
+  nohup fastcgi-mono-server4 --applications="/:$root/$4/src/" --socket="tcp:127.0.0.1:$3" \
+    --logfile="$run/$1-fastcgi.log" --loglevels=Standard > "$run/$1.log" 2>&1 &
+  echo $! > "$run/$1.pid"
+  cat <<CONF
+  server {
+    listen 127.0.0.1:$2;
+    root $root/$4/src;
+    location / { index $5; }
+    location ~ \.(aspx|ashx|axd|asmx|svc)\$ {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_param PATH_INFO "";
+      fastcgi_pass 127.0.0.1:$3;
+    }
+  }
+CONF
+}
+{
+  echo "pid $run/nginx.pid; error_log $run/nginx-error.log; events {}"
+  echo "http { access_log $run/nginx-access.log; include /etc/nginx/mime.types;"
+  echo "  client_body_temp_path $run/tmp; fastcgi_temp_path $run/tmp; proxy_temp_path $run/tmp;"
+  site wm 8080 9002 002_LansarenWorldModelerWeb IDE.aspx
+  echo "}"
+} > "$run/nginx.conf"
+mkdir -p "$run/tmp"
+nginx -c "$run/nginx.conf" -p "$run"
+wait_port 8080
+wait_port 9002
+echo "WorldModeler site: http://127.0.0.1:8080/  services: SOAP :8091, REST :8092"

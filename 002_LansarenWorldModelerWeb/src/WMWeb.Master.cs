@@ -80,7 +80,8 @@ namespace Lansaren.WorldModeler.Web
                             Include(p, filter);
                 }
                 else
-                    HttpContext.Current.Response.WriteFile(localPath);
+                    // Read into memory: Mono miscounts the Content-Length of a buffered page holding a file.
+                    HttpContext.Current.Response.WriteFile(localPath, true);
             }
             catch (Exception ex)
             {

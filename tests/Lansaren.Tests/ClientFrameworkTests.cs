@@ -86,6 +86,11 @@ namespace Lansaren.Tests
         [Fact]
         public void FactoryGivesTheCreatorsOwnDefaultEndpoint()
         {
+            FreshDomain.Run(CreateLordeRioThroughTheFactory);
+        }
+
+        private static void CreateLordeRioThroughTheFactory()
+        {
             RegisterOnce(typeof(LordeRio).FullName, LordeRio.Create);
             WMServicesClientBase client = WMServicesClientFactory.Create(typeof(LordeRio).FullName, new StubSession(), null, WMServicesCallProtocol.SOAP);
             Assert.IsType<LordeRio>(client);
@@ -100,31 +105,23 @@ namespace Lansaren.Tests
             public WMServicesClientBase ServiceClient { get { return null; } }
         }
 
-        /// <summary>
-        /// Makes a Default protocol client in an application domain of its own with that
-        /// configuration file (once System.Web has been used, Mono reads appSettings elsewhere).
-        /// </summary>
         private static string DefaultProtocolWith(string configXml)
         {
             string config = Path.GetTempFileName();
             File.WriteAllText(config, configXml);
-            AppDomain domain = AppDomain.CreateDomain("ProtocolSetting", null,
-                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             try
             {
-                domain.DoCallBack(MakeDefaultClient);
-                return domain.GetData("Protocol") as string;
+                return FreshDomain.Run(MakeDefaultClient, config) as string;
             }
             finally
             {
-                AppDomain.Unload(domain);
                 File.Delete(config);
             }
         }
 
         private static void MakeDefaultClient()
         {
-            AppDomain.CurrentDomain.SetData("Protocol", new BareClient(WMServicesCallProtocol.Default).Protocol.ToString());
+            AppDomain.CurrentDomain.SetData("Result", new BareClient(WMServicesCallProtocol.Default).Protocol.ToString());
         }
 
         [Fact]

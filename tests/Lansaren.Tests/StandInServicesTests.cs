@@ -22,10 +22,7 @@ namespace Lansaren.Tests
             return new ClientSession(typeof(WMServicesClient).FullName, "demo", "demo-pass", null, serviceUrl, protocol);
         }
 
-        [Theory]
-        [InlineData(WMServicesCallProtocol.SOAP, null)]
-        [InlineData(WMServicesCallProtocol.REST, RestWMServices)]
-        public void ClientSignsInReadsItsUserAndLoadsTheAppModel(WMServicesCallProtocol protocol, string serviceUrl)
+        private static void SignInReadUserAndLoadModel(WMServicesCallProtocol protocol, string serviceUrl)
         {
             WMServicesClient client = SignIn(protocol, serviceUrl).ServiceClient as WMServicesClient;
 
@@ -40,6 +37,18 @@ namespace Lansaren.Tests
             Assert.Equal("Success", model.Code);
             Assert.NotEmpty(model.Value);
             Assert.Equal("WM000065", client.LoadModel("No Such Model", "WMCORE").Code);
+        }
+
+        [Fact]
+        public void SoapClientSignsInReadsItsUserAndLoadsTheAppModel()
+        {
+            FreshDomain.Run(() => SignInReadUserAndLoadModel(WMServicesCallProtocol.SOAP, null));
+        }
+
+        [Fact]
+        public void RestClientSignsInReadsItsUserAndLoadsTheAppModel()
+        {
+            SignInReadUserAndLoadModel(WMServicesCallProtocol.REST, RestWMServices);
         }
     }
 }

@@ -67,6 +67,9 @@ namespace Lansaren.WorldModeler.Web.Lib
                         case "SaveModel":
                             value = SaveModel();
                             break;
+                        case "InitializeInstance":
+                            value = InitializeInstance();
+                            break;
                         case "GetFormHTML":
                             value = GetFormHTML();
                             break;
@@ -104,12 +107,15 @@ namespace Lansaren.WorldModeler.Web.Lib
 
         private static string SaveModel()
         {
-            return "";
+            ServiceResult result = _WM.SaveModel(UrlParam("model"));
+            if (result.Code != WMErrors.Success)
+                throw new Exception("Error " + result.Code + ". " + result.Message);
+            return result.Value;
         }
 
         private static string LoadModel()
         {
-            ServiceResult result = null;
+            ServiceResult result = _WM.LoadModel(UrlParam("model"), UrlParam("repository"));
             if (result.Code != WMErrors.Success)
                 throw new Exception("Error " + result.Code + ". " + result.Message);
             return result.Value;

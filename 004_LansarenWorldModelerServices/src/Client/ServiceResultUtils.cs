@@ -153,15 +153,18 @@ namespace Lansaren.WorldModeler.Services.Client
 			Dictionary<string, object> jTable = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonTable);
 
             DataTable dt = new DataTable(jTable["tablename"] as string);
+			List<DataColumn> keyColumns = new List<DataColumn>();
 			foreach (JObject jColumn in jTable["columns"] as JArray)
 			{
 				DataColumn dc = new DataColumn(jColumn["name"].Value<string>());
+				if (jColumn["type"] != null)
+					dc.DataType = Type.GetType(jColumn["type"].Value<string>(), true);
 				dt.Columns.Add(dc);
-				// The presence of "key" marks the key, whatever its value, and each keyed column
-				// replaces the previous one, so the last keyed column is the single primary key.
-				if (jColumn["key"] != null)
-					dt.PrimaryKey = new DataColumn[] { dc };
+				// Every column with "key": true joins the primary key.
+				if (jColumn["key"] != null && jColumn["key"].Value<bool>())
+					keyColumns.Add(dc);
 			}
+			dt.PrimaryKey = keyColumns.ToArray();
 
 			foreach (JObject jDataRow in jTable["data"] as JArray)
 			{

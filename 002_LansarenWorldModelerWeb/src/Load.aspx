@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Lansaren.WorldModeler.Web.WMAjaxHandler" %>

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="Lansaren.WorldModeler.Web.Views.ModelDiagramView" %>
+<div class="model-diagram"></div>
