@@ -57,10 +57,10 @@ CONF
   echo "http { access_log $run/nginx-access.log; include /etc/nginx/mime.types;"
   echo "  client_body_temp_path $run/tmp; fastcgi_temp_path $run/tmp; proxy_temp_path $run/tmp;"
   site wm 8080 9002 002_LansarenWorldModelerWeb IDE.aspx
+  site ixrino 8081 9003 003_IXRINOWebServicesServerSample Default.aspx
   echo "}"
 } > "$run/nginx.conf"
 mkdir -p "$run/tmp"
 nginx -c "$run/nginx.conf" -p "$run"
-wait_port 8080
-wait_port 9002
-echo "WorldModeler site: http://127.0.0.1:8080/  services: SOAP :8091, REST :8092"
+for port in 8080 8081 9002 9003; do wait_port $port; done
+echo "WorldModeler site: http://127.0.0.1:8080/  IXRINO sample site: http://127.0.0.1:8081/  services: SOAP :8091, REST :8092"
