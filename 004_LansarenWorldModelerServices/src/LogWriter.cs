@@ -71,7 +71,7 @@ namespace Lansaren.WorldModeler.Services
 			if (level <= Level && LogStream != null)
 			{
 				System.Diagnostics.StackFrame stackCaller = new StackFrame(1, true);
-				LogStreamWriter.WriteLine(DateTime.Now+ ": "+message+"\n\n");
+				LogStreamWriter.WriteLine((ShowTime ? DateTime.Now + ": " : "") + message + "\n\n");
 				LogStreamWriter.Flush();
 			}
 		}
@@ -80,7 +80,7 @@ namespace Lansaren.WorldModeler.Services
 		{
 			if (level <= Level && LogStream != null)
 			{
-				LogStreamWriter.WriteLine(DateTime.Now + " [" + ex.StackTrace + "]: An Exception of type " + ex.GetType().Name + " occurred.  Details: " + ex.Message + "\n\n");
+				LogStreamWriter.WriteLine((ShowTime ? DateTime.Now + " " : "") + "[" + ex.StackTrace + "]: An Exception of type " + ex.GetType().Name + " occurred.  Details: " + ex.Message + "\n\n");
 				LogStreamWriter.Flush();
 			}
 		}

@@ -43,9 +43,9 @@ namespace Lansaren.WorldModeler.Web.Lib
             s = val.ToString().Trim().ToLower();
             if (bool.TryParse(s, out retval))
                 return retval;
-            if (s == "y" || s == "t" || s == "1")
+            if (s == "y" || s == "t" || s == "yes" || s == "1")
                 return true;
-            if (s == "n" || s == "f" || s == "0") 
+            if (s == "n" || s == "f" || s == "no" || s == "0") 
                 return false;
             ErrorCode.ThrowException("WM000089", new string[] { val.ToString(), "Boolean", "WMTypes.ToBool()" });
             return false;

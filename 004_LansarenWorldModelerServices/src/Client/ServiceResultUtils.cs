@@ -65,8 +65,8 @@ namespace Lansaren.WorldModeler.Services.Client
 			{
 				// Only the first primary key column is reported, so a composite key loses its
 				// other columns here.
-				String keyMbr = dt.PrimaryKey.Length > 0 ? "\"keyAttribute\":\"" + dt.PrimaryKey[0].ColumnName + "\"," : "";
-				jsb.Append("\"name\":\"" + dt.TableName + "\"," + keyMbr + 
+				String keyMbr = dt.PrimaryKey.Length > 0 ? "\"keyAttribute\":" + JsonConvert.SerializeObject(dt.PrimaryKey[0].ColumnName) + "," : "";
+				jsb.Append("\"name\":" + JsonConvert.SerializeObject(dt.TableName) + "," + keyMbr + 
 									"\"instances\":[");
 				bool first = true;
 				foreach (DataRow dr in dt.Rows)
@@ -77,9 +77,9 @@ namespace Lansaren.WorldModeler.Services.Client
 					for (int i = 0; i < dt.Columns.Count; i++)
 					{
 						if (i > 0) jsb.Append(",");
-						// Each cell goes through Json.NET so strings are quoted and escaped and
-						// DBNull becomes null, while column and table names are written raw.
-						jsb.Append("\"" + dt.Columns[i].ColumnName + "\":" + JsonConvert.SerializeObject(dr[dt.Columns[i].ColumnName]));
+						// Names and cells go through Json.NET so strings are quoted and escaped and
+						// DBNull becomes null.
+						jsb.Append(JsonConvert.SerializeObject(dt.Columns[i].ColumnName) + ":" + JsonConvert.SerializeObject(dr[dt.Columns[i].ColumnName]));
 					}
 					jsb.Append("}");
 				}
@@ -220,15 +220,14 @@ namespace Lansaren.WorldModeler.Services.Client
 
 		public static string ToXMLString(ServiceResult svcResult)
 		{
-			// Code, message, token and service name are inserted without encoding, while user key
-			// and value are HTML-encoded.
+			// Every member is HTML-encoded, so the text of any of them keeps the XML well formed.
 			return "<serviceresult xmlns=\"http://www.lansaren.com/\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">"
-					+ "<code>" + svcResult.Code + "</code>"
-					+ "<message>" + svcResult.Message
+					+ "<code>" + WebUtility.HtmlEncode(svcResult.Code) + "</code>"
+					+ "<message>" + WebUtility.HtmlEncode(svcResult.Message)
 					+ "</message>"
-					+ "<authtoken>" + svcResult.AuthorizationToken
+					+ "<authtoken>" + WebUtility.HtmlEncode(svcResult.AuthorizationToken)
 					+ "</authtoken>"
-					+ "<servicename>" + svcResult.ServiceName + "</servicename>"
+					+ "<servicename>" + WebUtility.HtmlEncode(svcResult.ServiceName) + "</servicename>"
 					+ "<userkey>" + WebUtility.HtmlEncode(svcResult.UserKey) + "</userkey>"
 					+ "<value>" + WebUtility.HtmlEncode(svcResult.Value) + "</value>"
 					+ "</serviceresult>";
