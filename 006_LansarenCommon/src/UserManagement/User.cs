@@ -224,11 +224,7 @@ namespace Lansaren.Common.UserManagement
                if (cred == null) throw new KeyNotFoundException("User Credentials with ID \"" +
                   UserID.ToString() + "\" not found in user file in UserCredentials.Update().");
 
-               cred.UserFullName = UserFullName;
-               cred.Password = Password;
-               cred.UserEMail = UserEMail;
-               cred.Privileges = Privileges;
-               cred.Status = Status;
+               UpdateUser(cred.UserName, Password, UserFullName, Privileges, UserEMail, Status, null);
             }
         }
 
@@ -269,7 +265,7 @@ namespace Lansaren.Common.UserManagement
                                        row["USRNAME"].ToString(),
                                        row["PASSWD"].ToString(),
                                        row["FULL_NAME"].ToString(),
-                                       (UserPrivileges)(Enum.Parse((typeof(UserPrivileges)),row["PRIVILEGE_LEVEL"].ToString())),
+                                       (UserPrivileges)(Enum.Parse((typeof(UserPrivileges)),row["PRIVILEGES"].ToString())),
                                        row["EMAIL"].ToString(),
                                        (UserStatus)(Enum.Parse((typeof(UserStatus)), row["STATUS_FLAG"].ToString())),
                                        row["TIME_STAMP"]);
