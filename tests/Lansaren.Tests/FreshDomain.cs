@@ -9,7 +9,15 @@ namespace Lansaren.Tests
     /// </summary>
     internal static class FreshDomain
     {
+        private static readonly object m_Lock = new object();
+
         public static object Run(CrossAppDomainDelegate callback, string configFile = null)
+        {
+            lock (m_Lock)
+                return RunAlone(callback, configFile);
+        }
+
+        private static object RunAlone(CrossAppDomainDelegate callback, string configFile)
         {
             AppDomain domain = AppDomain.CreateDomain("Fresh", null, new AppDomainSetup
             {
