@@ -23,7 +23,7 @@ namespace Lansaren.Tests
             return ErrorCode.GetCodeFromException(Assert.ThrowsAny<Exception>(action));
         }
 
-        private static void RegisterOnce(string key, WMServicesClientCreator creator)
+        internal static void RegisterOnce(string key, WMServicesClientCreator creator)
         {
             lock (typeof(WMServicesClientFactory))
                 if (!WMServicesClientFactory.IsRegistered(key))

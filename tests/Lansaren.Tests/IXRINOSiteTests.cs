@@ -56,9 +56,7 @@ namespace Lansaren.Tests
 
         private static void SoapLordeRioSignsInAndRates()
         {
-            lock (typeof(WMServicesClientFactory))
-                if (!WMServicesClientFactory.IsRegistered(typeof(LordeRio).FullName))
-                    WMServicesClientFactory.RegisterType(typeof(LordeRio).FullName, LordeRio.Create);
+            ClientFrameworkTests.RegisterOnce(typeof(LordeRio).FullName, LordeRio.Create);
             ClientSession session = new ClientSession(typeof(LordeRio).FullName, "agent", "agent-pass", "k", "http://127.0.0.1:8091/IXRINO", WMServicesCallProtocol.SOAP);
             LordeRio client = session.ServiceClient as LordeRio;
             ServiceResult rate = client.Rate("Motor", "{\"drivers\":1,\"claims\":2}", "k");

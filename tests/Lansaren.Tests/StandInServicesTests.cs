@@ -16,9 +16,7 @@ namespace Lansaren.Tests
 
         internal static ClientSession SignIn(WMServicesCallProtocol protocol, string serviceUrl)
         {
-            lock (typeof(WMServicesClientFactory))
-                if (!WMServicesClientFactory.IsRegistered(typeof(WMServicesClient).FullName))
-                    WMServicesClientFactory.RegisterType(typeof(WMServicesClient).FullName, WMServicesClient.Create);
+            ClientFrameworkTests.RegisterOnce(typeof(WMServicesClient).FullName, WMServicesClient.Create);
             return new ClientSession(typeof(WMServicesClient).FullName, "demo", "demo-pass", null, serviceUrl, protocol);
         }
 
