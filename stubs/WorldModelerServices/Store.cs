@@ -63,10 +63,10 @@ namespace WorldModelerServicesStandIn
 
         private static JObject UserOf(string authToken)
         {
-            JObject user;
+            JObject user = null;
             if (authToken == null || !m_Sessions.TryGetValue(authToken, out user))
                 ErrorCode.ThrowException(ErrorCode.WM000003);
-            return m_Sessions[authToken];
+            return user;
         }
 
         public static string Authenticate(string user, string password)
@@ -123,10 +123,10 @@ namespace WorldModelerServicesStandIn
 
         private static LoadedModel Loaded(string modelToken)
         {
-            LoadedModel loaded;
+            LoadedModel loaded = null;
             if (modelToken == null || !m_Models.TryGetValue(modelToken, out loaded))
                 ErrorCode.ThrowException(ErrorCode.WM000005);
-            return m_Models[modelToken];
+            return loaded;
         }
 
         /// <summary>
