@@ -12,12 +12,12 @@ namespace IXRINO.WebServices.Client
     public static class IXRINOAjaxHandler
     {
         /// <summary>
-        /// Request.Params covers query string, form, cookies and server variables. A missing key
-        /// gives null.
+        /// Request.Params covers query string, form, cookies and server variables, already
+        /// URL-decoded. A missing key gives null.
         /// </summary>
         static string UrlParam(string key)
         {
-            return HttpUtility.UrlDecode(HttpContext.Current.Request.Params[key]);
+            return HttpContext.Current.Request.Params[key];
         }
 
         static LordeRio _IXRINOServiceClient

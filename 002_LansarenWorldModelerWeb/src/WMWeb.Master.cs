@@ -16,7 +16,7 @@ namespace Lansaren.WorldModeler.Web
                 + "<br /><br />" + HttpUtility.HtmlEncode(ex.Message);
             if(ex.InnerException != null)
             {
-                ErrorHTML += "<br /><br /><div class=\"_QLinkText\" onclick=\"this.class='FadeIn'\">" 
+                ErrorHTML += "<br /><br /><div class=\"_QLinkText\" onclick=\"this.nextSibling.className='FadeIn'\">" 
                     + "Click for Further Details:</div>"
                     + "<div class=\"FadeOut\">" + HttpUtility.HtmlEncode(ex.InnerException.Message) + "</div>";
             }

@@ -52,11 +52,12 @@ namespace Lansaren.WorldModeler.Services
 			ShowTime = true;
 
 			// Every construction replaces Current and closes the previous writer's stream, so only
-			// the most recently created LogWriter keeps writing.
+			// the most recently created LogWriter keeps writing; the others silently do nothing.
 			if (m_Current != null && m_Current.LogStream != null)
 			{
 				m_Current.LogStream.Close();
 				m_Current.LogStream.Dispose();
+				m_Current.LogStream = null;
 			}
 			m_Current = this;
 		}

@@ -37,8 +37,8 @@ namespace Lansaren.Common
             string decimalPlaceString = null;
             bool showSeparators = !(showSeparatorsNode != null && showSeparatorsNode.Count > 0 && showSeparatorsNode[0].InnerText.ToUpper() == "N");
 
-            // Determine format type
-            string formatType = doc.SelectNodes("FormatSpec/FormatType")[0].InnerText;
+            // Determine format type (Default when the spec has none, e.g. only a prefix or suffix)
+            string formatType = doc.SelectSingleNode("FormatSpec/FormatType")?.InnerText ?? Default;
             string retString = "";
 
             // Extract parameters
@@ -77,28 +77,28 @@ namespace Lansaren.Common
                     break;
 
                 case NumericGeneral:
-                    if (value is double || value is int)
+                    if (value is double || value is int || value is float || value is decimal || value is long)
                         retString = string.Format("{0:G" + precisionString + "}", value);
                     else
                         retString = value.ToString();
                     break;
 
                 case NumericFixedPoint:
-                    if (value is double || value is int)
+                    if (value is double || value is int || value is float || value is decimal || value is long)
                         retString = string.Format("{0:F" + decimalPlaceString + "}", value);
                     else
                         retString = value.ToString();
                     break;
 
                 case NumericScientific:
-                    if (value is double || value is int)
+                    if (value is double || value is int || value is float || value is decimal || value is long)
                         retString = string.Format("{0:E" + decimalPlaceString + "}", value);
                     else
                         retString = value.ToString();
                     break;
 
                 case NumericPercentage:
-                    if (value is double || value is int)
+                    if (value is double || value is int || value is float || value is decimal || value is long)
                         retString = string.Format("{0:P" + decimalPlaceString + "}", value);
                     else
                         retString = value.ToString();

@@ -110,10 +110,10 @@ namespace Lansaren.Common
             newStream.Write(byte1, 0, byte1.Length);  // Write
             newStream.Close();
 
-            // Get Response
-            System.IO.StreamReader sr = new System.IO.StreamReader(myWebRequest.GetResponse().GetResponseStream());
-
-            return System.Web.HttpUtility.HtmlDecode(sr.ReadToEnd());
+            // Get Response; disposing it hands the connection back for the next request
+            using (System.Net.WebResponse response = myWebRequest.GetResponse())
+            using (System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream()))
+                return System.Web.HttpUtility.HtmlDecode(sr.ReadToEnd());
         }
 
     }

@@ -46,6 +46,7 @@ namespace Lansaren.Tests
                 string path = context.Request.Url.AbsolutePath;
                 lock (Requests) Requests.Add(new KeyValuePair<string, NameValueCollection>(path, form));
                 byte[] reply = Encoding.UTF8.GetBytes(m_Answer(path, form));
+                context.Response.ContentLength64 = reply.Length;
                 context.Response.OutputStream.Write(reply, 0, reply.Length);
                 context.Response.Close();
             }

@@ -41,6 +41,8 @@ namespace Lansaren.Tests
                     "idPrefix", "v_", "mode", "edit", "data", "{\"Make\":\"Volvo\"}")["value"];
                 Assert.Contains("<label for=\"v_Make\">Make</label><input type=\"text\" id=\"v_Make\" name=\"Make\" value=\"Volvo\" />", form);
                 Assert.Equal("480.00", (string)site.Message("", "IXRINOAjaxMessage", "rate", "model", "Motor", "args", "{\"vehicles\":2}")["value"]);
+                Assert.Contains("value=\"A+B 100%25\"", (string)site.Message("", "IXRINOAjaxMessage", "getPanelHTML", "model", "Motor", "fqn", "Motor.Vehicle",
+                    "idPrefix", "v_", "mode", "edit", "data", "{\"Make\":\"A+B 100%25\"}")["value"]);
             }
         }
 

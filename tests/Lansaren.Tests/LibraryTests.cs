@@ -74,6 +74,9 @@ namespace Lansaren.Tests
             {
                 Assert.Equal("a & 2", Utils.HttpPost(listener.Url + "echo", "b=2"));
                 Assert.Equal("/svc/echo", listener.Requests[0].Key);
+                // More posts to the same host than it keeps connections for.
+                for (int i = 3; i < 6; i++)
+                    Assert.Equal("a & " + i, Utils.HttpPost(listener.Url + "echo", "b=" + i));
             }
         }
 
@@ -84,6 +87,7 @@ namespace Lansaren.Tests
             string secret = crypto.Encrypt("plain text", "key-1");
             Assert.NotEqual("plain text", secret);
             Assert.Equal("plain text", new CryptoLibrarySHA34("key-1").Decrypt(secret));
+            Assert.Equal("Grüße, Ζεύς €", crypto.Decrypt(crypto.Encrypt("Grüße, Ζεύς €")));
             Assert.Equal("ERR: CL0001", Assert.Throws<InvalidOperationException>(() => new CryptoLibrarySHA34().Encrypt("x")).Message);
             Assert.Equal("ERR: CL0002", Assert.Throws<InvalidOperationException>(() => new CryptoLibrarySHA34().Decrypt(secret)).Message);
         }
@@ -118,6 +122,10 @@ namespace Lansaren.Tests
             Assert.Equal("Rates", back.TableName);
             Assert.Equal("ID", back.PrimaryKey.Single().ColumnName);
             Assert.Equal("1234.5", back.Rows.Find("b2")["Rate"].ToString());
+            DataTable empty = ServiceResultUtils.XMLToDataTable(ServiceResultUtils.TableToXML(Rates().Clone()));
+            Assert.Equal("Rates", empty.TableName);
+            Assert.Equal(typeof(double), empty.Columns["Rate"].DataType);
+            Assert.Equal("ID", empty.PrimaryKey.Single().ColumnName);
 
             DataTable json = ServiceResultUtils.ReadTableValue(new ServiceResult { Value = "{\"tablename\":\"T\",\"columns\":["
                 + "{\"name\":\"a\",\"key\":true,\"type\":\"System.Int32\"},{\"name\":\"b\",\"key\":true},{\"name\":\"c\",\"key\":false,\"type\":\"System.Double\"},{\"name\":\"d\"}],"
@@ -184,6 +192,9 @@ namespace Lansaren.Tests
             Assert.EndsWith(": timed", lines[2]);
             Assert.NotEqual("timed", lines[2]);
             Assert.Equal(3, lines.Length);
+            // A newer writer closes this one's stream; this one then writes nothing.
+            new LogWriter(new MemoryStream());
+            log.Write(0, "after");
             Assert.Equal(2, FreshDomain.Run(ReadLogLevel));
         }
 

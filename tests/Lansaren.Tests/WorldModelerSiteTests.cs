@@ -145,6 +145,8 @@ namespace Lansaren.Tests
                 Assert.Contains("data-wm-entity=\"Policy.Holder\"", form);
                 Assert.Contains("<label for=\"ph_FirstName\">First name</label>", form);
                 Assert.Contains("id=\"ph_FirstName\" name=\"FirstName\" value=\"Ann &amp; Bo\" readonly=\"readonly\"", form);
+                Assert.Contains("value=\"1+1 %25\"", Value(site.Message(Load, "WMAjaxMessage", "GetFormHTML", "FQN", "Policy.Holder", "Model", "WM APP Basic Framework",
+                    "IdPrefix", "ph_", "Mode", "edit", "Data", "{\"LastName\":\"1+1 %25\"}")));
 
                 string instance = Value(site.Message(Load, "WMAjaxMessage", "InitializeInstance", "fqn", "Policy.Holder"));
                 Assert.Contains("id=\"Vehicles\" name=\"Vehicles\" value=\"1\" />", instance);

@@ -23,11 +23,11 @@ namespace Lansaren.WorldModeler.Web.Lib
             }
         }
         /// <summary>
-        /// Returns the URL-decoded value of a request parameter.
+        /// Returns the value of a request parameter, which the framework has already URL-decoded.
         /// </summary>
         private static string UrlParam(string key)
         {
-            return HttpUtility.UrlDecode(Params[key]);
+            return Params[key];
         }
         private static NameValueCollection Params
         {
@@ -161,20 +161,23 @@ namespace Lansaren.WorldModeler.Web.Lib
         {
             string function = "";
             string gridName = "";
+            string tableTitle = "";
             switch (UrlParam("tablename"))
             {
                 case "DISPLAY_PARAMS":
                     function = "DisplayParameterTableReader";
                     gridName = "DisplayParameterTable";
+                    tableTitle = "Display Params";
                     break;
                 case "DISPLAY_GRID_COLUMN_SETTINGS":
                     function = "UserGridColumnSettingsReader";
                     gridName = "DisplayGridColumnSettings";
+                    tableTitle = "Display Grid Column Settings";
                     break;
             }
-            if (function == null)
+            if (function == "")
                 throw new Exception("Error: GetParamTable() did not find or did not recognize the value of " +
-                    "the tablename parameter: '" + UrlParam("tablename") ?? "'");
+                    "the tablename parameter: '" + (UrlParam("tablename") ?? "") + "'");
 
             ServiceResult result = _WM.Execute(UrlParam("model"), function, null, UrlParam("userkey"));
             if (result.Code != WMErrors.Success)
@@ -184,7 +187,7 @@ namespace Lansaren.WorldModeler.Web.Lib
             if (AppSession.Current == null)
                 ErrorCode.ThrowException("WM000087");
             AppSession.Current.FormatGrid(result, gridName);
-            result.Value = ServiceResultUtils.SetJsonProperty(result.Value, "tablename", "Display Params");
+            result.Value = ServiceResultUtils.SetJsonProperty(result.Value, "tablename", tableTitle);
             return result.Value;
         }
 
@@ -207,9 +210,9 @@ namespace Lansaren.WorldModeler.Web.Lib
                     gridName = "DisplayGridColumnSettings";
                     break;
             }
-            if (function == null)
+            if (function == "")
                 throw new Exception("Error: UpdateParamTable() did not find or did not recognize the value of " +
-                    "the tablename parameter: '" + UrlParam("tablename") ?? "'");
+                    "the tablename parameter: '" + (UrlParam("tablename") ?? "") + "'");
 
             JObject jObj = JObject.Parse(UrlParam("tabledata"));
             AppSession.Current.GridToData(jObj, gridName);

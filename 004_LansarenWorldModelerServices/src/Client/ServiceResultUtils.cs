@@ -30,6 +30,11 @@ namespace Lansaren.WorldModeler.Services.Client
 					sb.Append("<KeyColumn>" + WebUtility.HtmlEncode(keyCol.ColumnName) + "</KeyColumn>");
 				sb.Append("</KeyColumns>");
 			}
+			// The columns and their types, so a table without rows keeps its shape.
+			sb.Append("<tablecolumns>");
+			foreach (DataColumn col in dt.Columns)
+				sb.Append("<tablecolumn><name>" + WebUtility.HtmlEncode(col.ColumnName) + "</name><type>" + col.DataType.FullName + "</type></tablecolumn>");
+			sb.Append("</tablecolumns>");
 			sb.Append("</tabledefinition>");
 
 			StreamReader sr = new StreamReader(new MemoryStream());
@@ -107,8 +112,9 @@ namespace Lansaren.WorldModeler.Services.Client
 			readTable.ReadXml(reader);
 			reader.Close();
             //Add Columns where necessary and set Primary Key
+			// Data without rows infers no table: it is then made empty under the table's name.
 			if (readTable.Tables.Count == 0)
-				return null;
+				readTable.Tables.Add(root.Attributes["tablename"]?.Value);
 			// Columns declared in the definition but absent from the data are added, untyped when
 			// no type node is given, so empty tables keep their shape.
 			XmlNodeList cols = root.SelectNodes("tabledefinition/tablecolumns/tablecolumn");
@@ -189,7 +195,7 @@ namespace Lansaren.WorldModeler.Services.Client
 					// Rows are identified by their first key column, or by their zero-based
 					// position when the table has no key.
 					object rowID = (dt.PrimaryKey != null && dt.PrimaryKey.Length>0) ? dr[dt.PrimaryKey[0].ColumnName] : iRow;
-					sb.Append("<row id=\"" + rowID.ToString() + "\">");
+					sb.Append("<row id=\"" + WebUtility.HtmlEncode(rowID.ToString()) + "\">");
 					if (columnOrder != null)	// Use the specified order of columns
 					{
 						for (int iCol = 0; iCol < columnOrder.Length; iCol++)

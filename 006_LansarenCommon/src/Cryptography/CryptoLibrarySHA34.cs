@@ -71,7 +71,7 @@ namespace Lansaren.Common.Cryptography
 
             // Puts the text into a byte array
 
-            byte[] btArr = new ASCIIEncoding().GetBytes(plainText);
+            byte[] btArr = new UTF8Encoding().GetBytes(plainText);
 
 
             // the function does the encytion on the content of the stream
@@ -130,12 +130,15 @@ namespace Lansaren.Common.Cryptography
 
             byte[] objByte = new byte[btArr.Length];
 
-            int objResponse = objCStr.Read(objByte, 0, objByte.Length);
+            // A read may return less than is left, so read until the stream is done.
+            int objResponse = 0, objRead;
+            while ((objRead = objCStr.Read(objByte, objResponse, objByte.Length - objResponse)) > 0)
+                objResponse += objRead;
 
             objMemStr.Close();
             objCStr.Close();
 
-            return new ASCIIEncoding().GetString(objByte, 0, objResponse);
+            return new UTF8Encoding().GetString(objByte, 0, objResponse);
         }
         #endregion
 

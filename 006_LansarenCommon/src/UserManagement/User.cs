@@ -360,7 +360,7 @@ namespace Lansaren.Common.UserManagement
                                        (UserPrivileges)(Enum.Parse((typeof(UserPrivileges)), reader["PRIVILEGES"].ToString())),
                                        reader["EMAIL"].ToString(),
                                        (UserStatus)(Enum.Parse((typeof(UserStatus)), reader["STATUS_FLAG"].ToString())),
-                                       Convert.ToDateTime(reader["TIME_STAMP"]).ToLocalTime());
+                                       Convert.ToDateTime(reader["TIME_STAMP"]));
             return cred;
         }
 
@@ -460,7 +460,9 @@ namespace Lansaren.Common.UserManagement
             else
                 m_UpdateTime = DateTime.MinValue;
 
-            m_UpdateTime = m_UpdateTime.ToLocalTime();
+            // Only a UTC time is converted: one of no kind, as GETDATE() gives, is already local.
+            if (m_UpdateTime.Kind == DateTimeKind.Utc)
+                m_UpdateTime = m_UpdateTime.ToLocalTime();
         }
 
        #endregion
