@@ -77,7 +77,7 @@ namespace Lansaren.WorldModeler.Web.Lib
                             value = TestDataSource();
                             break;
                         case "GetParamTable":
-                            value = GetPrarmTable();
+                            value = GetParamTable();
                             break;
                         case "UpdateParamTable":
                             value = UpdateParamTable();
@@ -157,7 +157,7 @@ namespace Lansaren.WorldModeler.Web.Lib
             return result.Value;
         }
 
-        private static string GetPrarmTable()
+        private static string GetParamTable()
         {
             string function = "";
             string gridName = "";
