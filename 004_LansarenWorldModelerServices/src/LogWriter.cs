@@ -11,7 +11,7 @@ namespace Lansaren.WorldModeler.Services
 		/// Shared writer with no stream, so Current is never null and Write calls before any real
 		/// log is opened silently do nothing.
 		/// </summary>
-		private static LogWriter m_NullLogWriter = new LogWriter((Stream)null);
+		private static LogWriter m_NullLogWriter = new LogWriter(null);
 		private static LogWriter m_Current = m_NullLogWriter;
 		public static LogWriter Current
 		{
@@ -71,7 +71,6 @@ namespace Lansaren.WorldModeler.Services
 			// once a stream is set and higher numbers are more detailed.
 			if (level <= Level && LogStream != null)
 			{
-				System.Diagnostics.StackFrame stackCaller = new StackFrame(1, true);
 				LogStreamWriter.WriteLine((ShowTime ? DateTime.Now + ": " : "") + message + "\n\n");
 				LogStreamWriter.Flush();
 			}

@@ -146,9 +146,7 @@ namespace Lansaren.Common
                     throw new FormatException("Unknown format type \"" + formatType + "\" in DataTextFormatControl.FormatValue");
             }
 
-            string finalString = showSeparators ? Utils.FormatNumberSeparators(retString) : retString;
-
-            return finalString;
+            return showSeparators ? Utils.FormatNumberSeparators(retString) : retString;
         }
 
         public static bool IsFormatNumeric(string formatType)
