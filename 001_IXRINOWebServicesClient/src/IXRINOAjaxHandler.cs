@@ -94,7 +94,7 @@ namespace IXRINO.WebServices.Client
             if (!WMServicesClientFactory.IsRegistered(serviceLookupKey))
                 WMServicesClientFactory.RegisterType(serviceLookupKey, LordeRio.Create);
 
-            ClientSession session = new ClientSession(typeof(LordeRio).FullName, UrlParam("username"), UrlParam("password"),  UrlParam("userkey"));
+            ClientSession session = new ClientSession(serviceLookupKey, UrlParam("username"), UrlParam("password"),  UrlParam("userkey"));
             LordeRio serviceClient = session.ServiceClient as LordeRio;
             // The session is stored before authenticating, so it stays in place even when login
             // fails.

@@ -99,15 +99,15 @@ namespace Lansaren.Common
             ASCIIEncoding encoding = new ASCIIEncoding();
 
             // Convert command string to byte array
-            byte[] byte1 = encoding.GetBytes(data);
+            byte[] formBytes = encoding.GetBytes(data);
 
             // Prepare web request
             System.Net.WebRequest myWebRequest = System.Net.WebRequest.Create(url);
             myWebRequest.Method = "POST";
             myWebRequest.ContentType = "application/x-www-form-urlencoded";
-            myWebRequest.ContentLength = byte1.Length;
+            myWebRequest.ContentLength = formBytes.Length;
             System.IO.Stream newStream = myWebRequest.GetRequestStream();
-            newStream.Write(byte1, 0, byte1.Length);  // Write
+            newStream.Write(formBytes, 0, formBytes.Length);  // Write
             newStream.Close();
 
             // Get Response; disposing it hands the connection back for the next request

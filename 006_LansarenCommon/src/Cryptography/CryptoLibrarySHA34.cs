@@ -131,14 +131,14 @@ namespace Lansaren.Common.Cryptography
             byte[] objByte = new byte[btArr.Length];
 
             // A read may return less than is left, so read until the stream is done.
-            int objResponse = 0, objRead;
-            while ((objRead = objCStr.Read(objByte, objResponse, objByte.Length - objResponse)) > 0)
-                objResponse += objRead;
+            int decryptedLength = 0, objRead;
+            while ((objRead = objCStr.Read(objByte, decryptedLength, objByte.Length - decryptedLength)) > 0)
+                decryptedLength += objRead;
 
             objMemStr.Close();
             objCStr.Close();
 
-            return new UTF8Encoding().GetString(objByte, 0, objResponse);
+            return new UTF8Encoding().GetString(objByte, 0, decryptedLength);
         }
         #endregion
 
