@@ -133,7 +133,7 @@ namespace Lansaren.WorldModeler.Web.Lib
             return result.Value;
         }
         /// <summary>
-        /// Creates the HTML for k entity form (editing or reviewing existing data or inserting
+        /// Creates the HTML for an entity form (editing or reviewing existing data or inserting
         /// a new record) using these parameters:
         /// <br/>Fqn: fully qualified name of entity
         /// <br/>Model: Model name to which Fqn refers (omit for default model)
