@@ -175,13 +175,13 @@ namespace Lansaren.Tests
                 Assert.Equal("/", registered.Item1);
                 Assert.Contains("model-diagram", registered.Item2);
 
-                Tuple<string, string> wrongOld = site.PostBack("Account/LoginSuccess.aspx", "ChangePasswordPushButton",
+                Tuple<string, string> wrongOld = site.PostBack("Account/ChangePassword.aspx", "ChangePasswordPushButton",
                     "CurrentPassword", "not-the-pass", "NewPassword", "second-pass", "ConfirmNewPassword", "second-pass");
                 Assert.Contains("Password incorrect", wrongOld.Item2);
-                Tuple<string, string> changed = site.PostBack("Account/LoginSuccess.aspx", "ChangePasswordPushButton",
+                Tuple<string, string> changed = site.PostBack("Account/ChangePassword.aspx", "ChangePasswordPushButton",
                     "CurrentPassword", "first-pass", "NewPassword", "second-pass", "ConfirmNewPassword", "second-pass");
                 Assert.Contains("Your password has been changed", changed.Item2);
-                Assert.Contains("Password incorrect", site.PostBack("Account/LoginSuccess.aspx", "ChangePasswordPushButton",
+                Assert.Contains("Password incorrect", site.PostBack("Account/ChangePassword.aspx", "ChangePasswordPushButton",
                     "CurrentPassword", "first-pass", "NewPassword", "third-pass", "ConfirmNewPassword", "third-pass").Item2);
             }
             using (SiteClient other = new SiteClient(SiteClient.WorldModelerSite))
