@@ -56,8 +56,8 @@ CONF
   echo "pid $run/nginx.pid; error_log $run/nginx-error.log; events {}"
   echo "http { access_log $run/nginx-access.log; include /etc/nginx/mime.types;"
   echo "  client_body_temp_path $run/tmp; fastcgi_temp_path $run/tmp; proxy_temp_path $run/tmp;"
-  site wm 8080 9002 002_LansarenWorldModelerWeb IDE.aspx
-  site ixrino 8081 9003 003_IXRINOWebServicesServerSample Default.aspx
+  site wm 8080 9002 Lansaren.WorldModeler.Web IDE.aspx
+  site ixrino 8081 9003 IXRINO.WebServices.Server.Sample Default.aspx
   echo "}"
 } > "$run/nginx.conf"
 mkdir -p "$run/tmp"
